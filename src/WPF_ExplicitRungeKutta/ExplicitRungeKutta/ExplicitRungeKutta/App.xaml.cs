@@ -1,0 +1,6 @@
+namespace ExplicitRungeKuttaSolver
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}

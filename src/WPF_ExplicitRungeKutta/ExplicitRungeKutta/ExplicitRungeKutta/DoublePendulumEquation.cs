@@ -176,7 +176,7 @@ namespace ExplicitRungeKuttaSolver
         {
             return true;
         }
-        private string pFormula = "y_1' = y_0 \\\\ y_2' = \\frac{ -g \\cdot (2 \\cdot M_1+M_2) \\cdot \\sin(y_0) -g \\cdot M_2 \\cdot \\sin(y_0 - 2 \\cdot y_2) -2M \\cdot sin(y_0 - y_2) \\cdot M_2 \\cdot (y_3^2 \\cdot L_2 - y_1^2 \\cdot L_1 \\cdot \\cos(y_0 - y_2))}{L_1 (2 \\cdot M_1+M_2 - M_2 \\cdot \\cos(2 \\cdot y_0 - 2 \\cdot y_2))}  - \\delta \\cdot y_0\\\\ y_3' = y_2 \\\\ y_4 = \\frac{2 * \\sin(y_0 - y_2) \\cdot \\left(y_1^2 \\cdot L_1 \\cdot (M_1 + M_2) g * (M_1 + M_2) \\cdot \\cos(y_0) + y_3^2 \\cdot L_2 \\cdot M_2 \\cdot \\cos(y_0 - y_2) \\right)}{L_2 \\cdot (2*M_1+M_2 - M_2*\\cos(2 * y_0 - 2 * y_2))} - \\delta \\cdot y_2";
+        private string pFormula = "y_1' = y_0 \\\\ y_2' = \\frac{ -g \\cdot (2 \\cdot M_1+M_2) \\cdot \\sin(y_0) -g \\cdot M_2 \\cdot \\sin(y_0 - 2 \\cdot y_2) -2M \\cdot sin(y_0 - y_2) \\cdot M_2 \\cdot (y_3^2 \\cdot L_2 + y_1^2 \\cdot L_1 \\cdot \\cos(y_0 - y_2))}{L_1 (2 \\cdot M_1+M_2 - M_2 \\cdot \\cos(2 \\cdot y_0 - 2 \\cdot y_2))}  - \\delta \\cdot y_0\\\\ y_3' = y_2 \\\\ y_4 = \\frac{2 * \\sin(y_0 - y_2) \\cdot \\left(y_1^2 \\cdot L_1 \\cdot (M_1 + M_2) g * (M_1 + M_2) \\cdot \\cos(y_0) + y_3^2 \\cdot L_2 \\cdot M_2 \\cdot \\cos(y_0 - y_2) \\right)}{L_2 \\cdot (2*M_1+M_2 - M_2*\\cos(2 * y_0 - 2 * y_2))} - \\delta \\cdot y_2";
 
 
         public DoublePendulumEquation()
@@ -239,7 +239,7 @@ namespace ExplicitRungeKuttaSolver
         {
             var Zaehler1 = -g * (2 * M_1 + M_2) * (decimal)Math.Sin((double)(double)y[0]);
             var Zaehler2 = -g * M_2 * (decimal)Math.Sin((double)(double)(y[0] - 2 * y[2]));
-            var Zaehler3 = -2 * (decimal)Math.Sin((double)(double)(y[0] - y[2])) * M_2 * (y[3] * y[3] * L_2 - y[1] * y[1] * L_1 * (decimal)Math.Cos((double)(double)(y[0] - y[2])));
+            var Zaehler3 = -2 * (decimal)Math.Sin((double)(double)(y[0] - y[2])) * M_2 * (y[3] * y[3] * L_2 + y[1] * y[1] * L_1 * (decimal)Math.Cos((double)(double)(y[0] - y[2])));
 
             var Nenner = 2 * M_1 + M_2 - M_2 * (decimal)Math.Cos((double)(double)(2 * y[0] - 2 * y[2]));
 

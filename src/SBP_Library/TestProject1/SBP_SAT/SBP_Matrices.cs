@@ -101,8 +101,8 @@ namespace SBP_SAT
             {
                 for (int ii = 0; ii < M.GetLength(1); ii++)
                 {
-                    D1_helping2[i, ii] = M[i, ii] / q;
-                    D1_helping2[m_1 - i, m_1 - ii] = -M[i, ii] / q;
+                    D1_helping2[i, ii] = M[i, ii] / h;
+                    D1_helping2[m_1 - i, m_1 - ii] = -M[i, ii] / h;
                 }
             }
 

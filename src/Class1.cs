@@ -286,7 +286,10 @@ namespace ExplicitRungeKuttaSolver
                 pos += 1.0;
             }
 
-            PlotModel.Series[0] = series;
+            lock (PlotModel.SyncRoot)
+            {
+                PlotModel.Series[0] = series;
+            }
             PlotModel.InvalidatePlot(true);
         }
 

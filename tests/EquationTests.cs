@@ -115,7 +115,28 @@ public class EquationTests
     public void WavePulseSplitsInTwoAndASecondCalculateStopsIt()
     {
         var wave = new WaveEquation { TimeSteps = 1000 };
+        // A draw of the first plot, as the window's PlotView makes it under the model's lock: the worker's update waits for it.
+        Series? drawn = null, first = null;
+        Task draw = Task.CompletedTask;
+        wave.PropertyChanged += (sender, e) =>
+        {
+            PlotModel plot = wave.PlotModel;
+            first = plot.Series[0];
+            var locked = new ManualResetEventSlim();
+            draw = Task.Run(() =>
+            {
+                lock (plot.SyncRoot)
+                {
+                    locked.Set();
+                    Thread.Sleep(300);
+                    drawn = plot.Series[0];
+                }
+            });
+            locked.Wait();
+        };
         CountingContext.Run(wave.CalculateCommand);
+        draw.Wait();
+        Assert.Same(first, drawn);
 
         // d'Alembert: half the pulse travels SpeedOfSound = 10 points each way in t = 1.
         double Pulse(int i) => Math.Exp(-Math.Pow((i / 101.0 - 0.5) * 10, 2));

@@ -100,11 +100,11 @@ public class DuffingsDifferentialEquation : BindableBase
         get => pPlotModel;
         set => SetProperty(ref pPlotModel, value);
     }
-    private PlotModel pContourPlotModel = new PlotModel();
+    private PlotModel pBifurcationPlot = new PlotModel();
     public PlotModel BifurcationPlot
     {
-        get => pContourPlotModel;
-        set => SetProperty(ref pContourPlotModel, value);
+        get => pBifurcationPlot;
+        set => SetProperty(ref pBifurcationPlot, value);
     }
     public DelegateCommand CalculateCommand => this._CalculateCommand;
     #endregion

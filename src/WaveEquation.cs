@@ -55,13 +55,13 @@ namespace ExplicitRungeKuttaSolver
         #region Differential equation
 
         public SparseMatrix DifferentialMatrix { get; set; } = new SparseMatrix(1,1);
-        private decimal pConstant = 10;
+        private decimal pSpeedOfSound = 10;
         public decimal SpeedOfSound 
         {
-            get { return pConstant; }
+            get { return pSpeedOfSound; }
             set
             {
-                SetProperty(ref pConstant, value);
+                SetProperty(ref pSpeedOfSound, value);
             }
         }
 

@@ -55,7 +55,7 @@ namespace ExplicitRungeKuttaSolver
 
         private decimal pM_1 = 1, pM_2 = 1;
         private decimal pL_1 = 100, pL_2 = 150;
-        private decimal pInitialAngle_1 = (decimal)1.5, pInitialVelocity_1 = 0, pInitialAngle_2 = (decimal)1.5, pInitialVelocity_2 = 0;
+        private decimal pInitialAngle_1 = 1.5M, pInitialVelocity_1 = 0, pInitialAngle_2 = 1.5M, pInitialVelocity_2 = 0;
         public decimal Damping {
             get { return _damping; }
             set
@@ -114,19 +114,19 @@ namespace ExplicitRungeKuttaSolver
 
         private void SetPendulumPosition()
         {
-            PendulumY_1 = (double)(double)L_1 * Math.Cos((double)(double)InitialAngle_1);
-            PendulumX_1 = (double)(double)L_1 * Math.Sin((double)(double)InitialAngle_1);
+            PendulumY_1 = (double)L_1 * Math.Cos((double)InitialAngle_1);
+            PendulumX_1 = (double)L_1 * Math.Sin((double)InitialAngle_1);
 
-            PendulumY_2 = (double)(PendulumY_1 + (double)(double)L_2 * Math.Cos((double)(double)InitialAngle_2));
-            PendulumX_2 = (double)(PendulumX_1 + (double)(double)L_2 * Math.Sin((double)(double)InitialAngle_2));
+            PendulumY_2 = PendulumY_1 + (double)L_2 * Math.Cos((double)InitialAngle_2);
+            PendulumX_2 = PendulumX_1 + (double)L_2 * Math.Sin((double)InitialAngle_2);
         }
         private void SetPendulumPosition(decimal[] Pos)
         {
-            PendulumY_1 = (double)(double)L_1 * Math.Cos((double)(double)Pos[0]);
-            PendulumX_1 = (double)(double)L_1 * Math.Sin((double)(double)Pos[0]);
+            PendulumY_1 = (double)L_1 * Math.Cos((double)Pos[0]);
+            PendulumX_1 = (double)L_1 * Math.Sin((double)Pos[0]);
 
-            PendulumY_2 = (double)(PendulumY_1 + (double)(double)L_2 * Math.Cos((double)(double)Pos[2]));
-            PendulumX_2 = (double)(PendulumX_1 + (double)(double)L_2 * Math.Sin((double)(double)Pos[2]));
+            PendulumY_2 = PendulumY_1 + (double)L_2 * Math.Cos((double)Pos[2]);
+            PendulumX_2 = PendulumX_1 + (double)L_2 * Math.Sin((double)Pos[2]);
         }
 
         private async void ExecuteCalculateCommand()
@@ -149,7 +149,7 @@ namespace ExplicitRungeKuttaSolver
 
             for (int i = 0; i < NumberOfSteps; i++)
             {
-                t = dt * (decimal)i;
+                t = dt * i;
 
                 var CurrentValuesFromAnotherThread = await Task.Run(() =>
                     Integrator.CalculateStep((x, t) => ydot(x, t), CurrentValues, t, dt));
@@ -221,9 +221,9 @@ namespace ExplicitRungeKuttaSolver
 
             foreach (var item in array)
             {
-                t = (double)(double)item[2];
-                lineSeries1.Points.Add(new DataPoint(t, (double)(double)item[0]));
-                lineSeries2.Points.Add(new DataPoint(t, (double)(double)item[2]));
+                t = (double)item[2];
+                lineSeries1.Points.Add(new DataPoint(t, (double)item[0]));
+                lineSeries2.Points.Add(new DataPoint(t, (double)item[2]));
             }
 
             plotModel.Series.Add(lineSeries1);
@@ -237,16 +237,16 @@ namespace ExplicitRungeKuttaSolver
 
         public decimal[] ydot(decimal[] y, decimal t)
         {
-            var Zaehler1 = -g * (2 * M_1 + M_2) * (decimal)Math.Sin((double)(double)y[0]);
-            var Zaehler2 = -g * M_2 * (decimal)Math.Sin((double)(double)(y[0] - 2 * y[2]));
-            var Zaehler3 = -2 * (decimal)Math.Sin((double)(double)(y[0] - y[2])) * M_2 * (y[3] * y[3] * L_2 + y[1] * y[1] * L_1 * (decimal)Math.Cos((double)(double)(y[0] - y[2])));
+            var Zaehler1 = -g * (2 * M_1 + M_2) * (decimal)Math.Sin((double)y[0]);
+            var Zaehler2 = -g * M_2 * (decimal)Math.Sin((double)(y[0] - 2 * y[2]));
+            var Zaehler3 = -2 * (decimal)Math.Sin((double)(y[0] - y[2])) * M_2 * (y[3] * y[3] * L_2 + y[1] * y[1] * L_1 * (decimal)Math.Cos((double)(y[0] - y[2])));
 
-            var Nenner = 2 * M_1 + M_2 - M_2 * (decimal)Math.Cos((double)(double)(2 * y[0] - 2 * y[2]));
+            var Nenner = 2 * M_1 + M_2 - M_2 * (decimal)Math.Cos((double)(2 * y[0] - 2 * y[2]));
 
-            var Zaehler2_1 = 2 * (decimal)Math.Sin((double)(double)(y[0] - y[2]));
+            var Zaehler2_1 = 2 * (decimal)Math.Sin((double)(y[0] - y[2]));
             var Zaehler2_2 = y[1] * y[1] * L_1 * (M_1 + M_2);
-            var Zaehler2_3 = g * (M_1 + M_2) * (decimal)Math.Cos((double)(double)y[0]);
-            var Zaehler2_4 = y[3] * y[3] * L_2 * M_2 * (decimal)Math.Cos((double)(double)(y[0] - y[2]));
+            var Zaehler2_3 = g * (M_1 + M_2) * (decimal)Math.Cos((double)y[0]);
+            var Zaehler2_4 = y[3] * y[3] * L_2 * M_2 * (decimal)Math.Cos((double)(y[0] - y[2]));
 
 
             var r = new decimal[]

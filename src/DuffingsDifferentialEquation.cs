@@ -229,7 +229,7 @@ public class DuffingsDifferentialEquation : BindableBase
     {
         decimal[] result1 = new decimal[2] {
             y[1], 
-            Amplitude * (decimal)Math.Cos((double)Omega * (double)t) - Damping * (decimal)y[1] - Alpha * y[0] - Beta * y[0] * y[0] * y[0] 
+            Amplitude * (decimal)Math.Cos((double)Omega * (double)t) - Damping * y[1] - Alpha * y[0] - Beta * y[0] * y[0] * y[0] 
         };
         return result1;
     }

@@ -256,7 +256,7 @@ public class PendulumDifferentialEquation : BindableBase
     {
         decimal[] result1 = new decimal[2] {
             y[1], 
-            -(this.g / this.PendulumStringLength) * (decimal)Math.Sin((double)y[0]) - Damping * (decimal)y[1] + Amplitude*(decimal)Math.Sin((double)t) 
+            -(this.g / this.PendulumStringLength) * (decimal)Math.Sin((double)y[0]) - Damping * y[1] + Amplitude*(decimal)Math.Sin((double)t) 
         };
         return result1;
     }

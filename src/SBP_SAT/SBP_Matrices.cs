@@ -45,7 +45,7 @@ namespace SBP_SAT
             var D1 = new double[] { -5.0 / 300.0, 3.0 / 20.0, -3.0 / 4.0, 0, 
                                      3.0 / 4.0, -3.0 / 20.0, 5.0 / 300.0 };
 
-            int middle = (int)Math.Ceiling((double)D1.Length / (double)2) - 1;
+            int middle = (int)Math.Ceiling((double)D1.Length / 2) - 1;
 
             var D1_helping2 = new MathNet.Numerics.LinearAlgebra.Double.SparseMatrix(m, m);
             for (int i = 0; i < m; i++)
@@ -112,7 +112,7 @@ namespace SBP_SAT
             var D2_2_helping2 = new MathNet.Numerics.LinearAlgebra.Double.SparseMatrix(m, m);
             var d2 = new double[] { 1.0 / 90.0, -3.0 / 20.0, 3.0 / 2.0, -49.0 / 18.0, 3.0 / 2.0, -3.0 / 20.0, 1.0 / 90.0 };
 
-            middle = (int)Math.Ceiling((double)d2.Length / (double)2) - 1;
+            middle = (int)Math.Ceiling((double)d2.Length / 2) - 1;
 
 
 

@@ -21,7 +21,7 @@ namespace ExplicitRungeKuttaSolver
 
         private DelegateCommand _CalculateCommand;
 
-        public decimal g { get; set; } = 981 * (decimal)Math.Pow(10, -2);
+        public decimal g { get; set; } = 9.81M;
 
 
 
@@ -29,7 +29,7 @@ namespace ExplicitRungeKuttaSolver
 
         private int pNumberOfSteps = 15000;
 
-        private decimal pdt = 1 * (decimal)Math.Pow(10, -3);
+        private decimal pdt = 0.001M;
 
         private decimal pt = default;
 

@@ -118,7 +118,6 @@ public class DuffingsDifferentialEquation : BindableBase
         _CalculateCommand = new DelegateCommand(ExecuteCalculateCommand, CanExecuteCalculateCommand);
         Integrator.StoredIntegrationTypes = ExplicitIntegrator.IntegrationType.DormandPrince56;
 
-        decimal[] Values0     = { this.InitialPosition, this.InitialVelocity };
         List<decimal[]> List0 = new List<decimal[]>();
 
         PlotArray(List0.ToArray());
@@ -181,8 +180,6 @@ public class DuffingsDifferentialEquation : BindableBase
 
         PlotModel BifurcationForPendulum    = new PlotModel();
         BifurcationForPendulum.Title        = "Bifurcation diagram";
-
-        double AxisLength                   = 2 * (double)Amplitude;
 
         LinearAxis XAxisForY                = new LinearAxis() { Position = OxyPlot.Axes.AxisPosition.Left, Title = "y'"  };
         LinearAxis YAxisForY                = new LinearAxis() { Position = OxyPlot.Axes.AxisPosition.Bottom, Title = "y" };

@@ -143,8 +143,6 @@ namespace ExplicitRungeKuttaSolver
             _CalculateCommand = new DelegateCommand(ExecuteCalculateCommand, CanExecuteCalculateCommand);
             Integrator.StoredIntegrationTypes = ExplicitIntegrator.IntegrationType.DormandPrince56;
 
-            decimal[] Values0     = { this.InitialValue, this.InitialVelocity };
-
             List<decimal[]> List0 = new List<decimal[]>();
 
             PlotArray(List0.ToArray());
